@@ -22,6 +22,9 @@ namespace Welraro.PrintSpoolCleaner
             // SupportsTransparentBackColor is required for the transparent BackColor below, so the
             // title bar shows through when the button is idle.
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
+            // OnMouseUp fires the click itself, so the standard click is turned off; otherwise
+            // every click would fire twice.
+            SetStyle(ControlStyles.StandardClick, false);
             BackColor = Color.Transparent;
             Size = new Size(38, 30);
             TabStop = false;

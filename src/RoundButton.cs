@@ -29,7 +29,8 @@ namespace Welraro.PrintSpoolCleaner
         // Click itself is the control's standard click: one per press and release inside it.
         protected override void OnMouseEnter(System.EventArgs e) { base.OnMouseEnter(e); _hover = true; Invalidate(); }
         protected override void OnMouseLeave(System.EventArgs e) { base.OnMouseLeave(e); _hover = false; _pressed = false; Invalidate(); }
-        protected override void OnEnabledChanged(System.EventArgs e) { base.OnEnabledChanged(e); Invalidate(); }
+        // A button disabled under the pointer gets no leave event, so the hover look ends here.
+        protected override void OnEnabledChanged(System.EventArgs e) { base.OnEnabledChanged(e); _hover = false; _pressed = false; Invalidate(); }
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
