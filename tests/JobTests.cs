@@ -83,6 +83,17 @@ namespace PrintSpoolCleaner.Tests
         }
 
         [Fact]
+        public void CheckReportsWhatCannotBeRead()
+        {
+            Directory.Delete(SpoolEngine.SpoolDirectory());
+            File.Delete(Path.Combine(_root, "services", "Spooler"));
+            Assert.Equal(0, Main("--check"));
+            string log = File.ReadAllText(Log.FilePath);
+            Assert.Contains("打印服务：无法读取", log);
+            Assert.Contains("目录状态：不存在", log);
+        }
+
+        [Fact]
         public void WindowShowsWaitingJobsAfterF5()
         {
             using (MainForm form = new MainForm())
