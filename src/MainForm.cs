@@ -1237,8 +1237,8 @@ namespace Welraro.PrintSpoolCleaner
                 // Each of the three layers shifts further and gets fainter. Layer 0 moves 2 right
                 // and 4 down at alpha 7; layer 2 moves 4 right and 6 down at alpha 3. Each layer
                 // keeps the card's size.
-                float inset = (2f + layer) * scale;
-                RectangleF shadowRect = new RectangleF(card.Left + inset, card.Top + (4f + layer) * scale, card.Width, card.Height);
+                float offsetX = (2f + layer) * scale;
+                RectangleF shadowRect = new RectangleF(card.Left + offsetX, card.Top + (4f + layer) * scale, card.Width, card.Height);
                 using (SolidBrush brush = new SolidBrush(Color.FromArgb(7 - layer * 2, 12, 48, 45)))
                 using (GraphicsPath path = Theme.RoundedRect(shadowRect, 14.0f * scale))
                 {
