@@ -428,7 +428,7 @@ namespace Welraro.PrintSpoolCleaner
             _settingsLink.SetBounds(396, 126, 76, 22);
             _settingsLink.Click += delegate
             {
-                // A failure here is also only logged.
+                // As with the folder link below, a failure is only logged.
                 if (!SpoolEngine.OpenPrinterSettings())
                 {
                     AppendLog("无法打开打印设置窗口。");
